@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class DontDestroyed : MonoBehaviour {
+	void Awake()
+	{
+		DontDestroyOnLoad(gameObject);
+	}
+}

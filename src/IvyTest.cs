@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class IvyTest : MonoBehaviour {
+
+    void Start () {
+
+    }
+}
