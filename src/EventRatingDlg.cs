@@ -42,7 +42,7 @@ public class EventRatingDlg : BasePopupUI
 				RiseSdk.Instance.ShowAd("passlevel");
 			}
 		}, 1f);
-		if (LocalDB.getDriverName().Equals("NoneEvvara")) {
+		if (LocalDB.getDriverName().Equals("NoneYsk")) {
 			XGlobal.instance.submitDriverName(LocalDB.playerChangedName);
 		}
 		rankPanel.gameObject.SetActive(true);
@@ -286,7 +286,7 @@ public class EventRatingDlg : BasePopupUI
 							carId = string.Empty;
 							string ext = eachData["i"].str;
 							if (!string.IsNullOrEmpty(ext)) {
-								ext = ext.Replace(@"\\u", "^_^evvara^_^");
+								ext = ext.Replace(@"\\u", "^_^ysk^_^");
 								ext = ext.Replace(@"\", string.Empty);
 								JSONObject jsonObj = new JSONObject(ext);
 								if (jsonObj.HasField("nick")) {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
-using MsgManager;
 using XUtils;
 using XGame;
 
@@ -1109,9 +1108,9 @@ public class GameUI : MonoBehaviour, MsgMediator
 
 	void updateNums() {
 		moneyPanel.Find ("BG-diamond/Lab-Money").GetComponent<Text> ().text = 
-			(LocalDB.gold - ENCRYPT_NUM).ToString();
+			LocalDB.gold.ToString();
 		moneyPanel.Find ("BG-diamond/Lab-Diamond").GetComponent<Text> ().text = 
-			(LocalDB.diamond - ENCRYPT_NUM).ToString();
+			LocalDB.diamond.ToString();
 	}
 
 	void paySuccess(int billingId) {
@@ -1161,9 +1160,9 @@ public class GameUI : MonoBehaviour, MsgMediator
 
 	void payFailed(int billingId) {
 		DelayInvoke.delayDo (()=>{
-			if (LocalDB.diamond - ENCRYPT_NUM > XGlobal.beforeBillingDiamond) {
+			if (LocalDB.diamond > XGlobal.beforeBillingDiamond) {
 				RiseSdk.Instance.TrackEvent ("FailedBilling", "BillingId_" + billingId + "_DiamondAbnormal", 
-					(LocalDB.diamond - ENCRYPT_NUM - XGlobal.beforeBillingDiamond).ToString (), 0);
+					(LocalDB.diamond - XGlobal.beforeBillingDiamond).ToString (), 0);
 				RiseSdk.Instance.UM_onEvent ("DoBilling_" + billingId, "Abnormal");
 			} else {
 				RiseSdk.Instance.TrackEvent ("FailedBilling", "BillingId", billingId.ToString (), 0);

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 
 
-public class MsgFacade
+public partial class MsgFacade
 {
 
 	public enum MsgType
@@ -60,30 +60,6 @@ public class MsgFacade
 		ShowEventRacingDlg,
 		ShowEventDetailDlg,
 		ShowEventRewardDlg,
-	}
-	private static List<MsgMediator> mediators = new List<MsgMediator>();
-
-
-	public static void sendMsg(MsgType msgId, object body, Action action)
-	{
-		for(int i = mediators.Count - 1;i >= 0; --i)
-		{
-			if (mediators[i] == null) {
-				mediators.RemoveAt(i);
-			} else {
-				mediators[i].handleMsg(msgId, body, action);
-			}
-		}
-	}
-
-	public static void registorMediator(MsgMediator mediator){
-		if (!mediators.Contains (mediator)) {
-			mediators.Add (mediator);
-		}
-	}
-
-	public static  void removeMediator(MsgMediator mediator){
-		mediators.Remove (mediator);
 	}
 
 }

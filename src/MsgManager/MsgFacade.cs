@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace MsgManager
-{
 	/// <summary>
 	/// Facade ：消息管理的核心类，负责管理消息和中介，使用时，关键是对这个类的扩充和理解
 	/// </summary>
@@ -73,4 +71,3 @@ namespace MsgManager
 		}
 		
 	}
-}

@@ -1,7 +1,5 @@
 using System;
 
-namespace MsgManager
-{
 	/// <summary>
 	/// 【MsgMediator中介的接口】
 	/// name 一个中介类型标志
@@ -17,4 +15,3 @@ namespace MsgManager
             get;
         }
 	}
-}

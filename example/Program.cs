@@ -1,0 +1,1 @@
+namespace Example { class Program { static void Main() { } } }
