@@ -1114,48 +1114,8 @@ public class GameUI : MonoBehaviour, MsgMediator
 	}
 
 	void paySuccess(int billingId) {
-		if (billingId == 1) {
-			RiseSdk.Instance.UM_bonus ("Gold", 20000, 1.0, 1);
-			LocalDB.updateDiamond (40f);
-		} else if (billingId == 4) {
-			RiseSdk.Instance.UM_bonus ("Gold", 175000, 1.0, 1);
-			LocalDB.updateDiamond (350f);
-		} else if (billingId == 6) {
-			RiseSdk.Instance.UM_bonus ("Gold", 500000, 1.0, 1);
-			LocalDB.updateDiamond (1000f);
-		} else if (billingId == 2) {
-			RiseSdk.Instance.UM_bonus ("Gold", 50000, 1.0, 1);
-			LocalDB.updateDiamond (100f);
-		} else if (billingId == 5) {
-			RiseSdk.Instance.UM_bonus ("Gold", 325000, 1.0, 1);
-			LocalDB.updateDiamond (650f);
-		} else if (billingId == 3) {
-			RiseSdk.Instance.UM_bonus ("Gold", 110000, 1.0, 1);
-			LocalDB.updateDiamond (220f);
-		} else if (billingId == 77 || billingId == 88) {
-			LocalDB.updateVipLevel (LocalDB.vipLv + 1);
-			LocalDB.updateDiamond (XGlobal.instance.vipSet [LocalDB.vipLv].extraGetDiamond);
-		} else if (billingId == 7) {
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift1Name, true);
-		} else if (billingId == 8) {
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift2Name [0], true);
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift2Name [1], true);
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift2Name [2], true);
-		} else if (billingId == 11) {
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift3Name [0], true);
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift3Name [1], true);
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift3Name [2], true);
-		} else if (billingId == 12) {
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift4Name [0], true);
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift4Name [1], true);
-			LocalDB.updateCarUnlocked (-1, XGlobal.XReadOnly.CarGift4Name [2], true);
-		}
-		if (billingId >= 0) {
-			LocalDB.updateFreeAd (true);
-		}
+		XGlobal.paySuccess (billingId);
 		updateNums ();
-		RiseSdk.Instance.TrackEvent ("SuccessBilling", "BillingId", billingId.ToString (), 0);
-		RiseSdk.Instance.UM_onEvent ("DoBilling_" + billingId, "Success");
 	}
 
 	void payFailed(int billingId) {

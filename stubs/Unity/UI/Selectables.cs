@@ -52,6 +52,13 @@ namespace UnityEngine.UI
 			}
 		}
 
+		// A toggle copied with Instantiate joins its group when it comes alive.
+		void OnEnable()
+		{
+			if (m_Group != null)
+				m_Group.RegisterToggle(this);
+		}
+
 		public bool isOn
 		{
 			get { return m_IsOn; }
@@ -101,15 +108,8 @@ namespace UnityEngine.UI
 		{
 			foreach (Toggle t in m_Toggles.ToArray())
 				if (t != toggle)
-				{
-					bool saved = allowSwitchOff;
-					allowSwitchOff = true;
 					t.isOn = false;
-					allowSwitchOff = saved;
-				}
 		}
-
-		public bool AnyTogglesOn() { return m_Toggles.Exists(t => t.isOn); }
 	}
 
 	public class Slider : Selectable

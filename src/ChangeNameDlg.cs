@@ -1,0 +1,4 @@
+// The change name dialog: a plain popup.
+public class ChangeNameDlg : BasePopupUI
+{
+}
