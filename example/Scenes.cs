@@ -58,7 +58,7 @@ namespace Example
 			global1.racerNames = new string[] { "Max", "Lena", "Ivan" };
 			global.SetActive(true);
 
-			GameObject audio = Host.Tree("!AudioPlayer:AudioPlayer");
+			GameObject audio = Host.Tree("!AudioPlayer:AudioPlayer,DontDestroyed");
 			AudioPlayer player = audio.GetComponent<AudioPlayer>();
 			player.sounds = new List<AudioPlayer.AudioSet>();
 			foreach (string name in System.Enum.GetNames(typeof(XGlobal.GameSound))) {
@@ -196,6 +196,13 @@ namespace Example
 			foreach (string b in new string[] { "BtnRestart", "BtnContinue", "BtnExit" }) {
 				Click(root, "PauseDlg/" + b, pause.onClick);
 			}
+			pause.highQualityToggle.group = pause.mediumQualityToggle.group = Get<ToggleGroup>(root, "PauseDlg/Quality");
+			pause.musicSlider.onValueChanged.AddListener(pause.musicValueChange);
+			pause.soundSlider.onValueChanged.AddListener(pause.soundValueChange);
+			pause.blurToggle.onValueChanged.AddListener(pause.blurValueChange);
+			pause.shockToggle.onValueChanged.AddListener(pause.shockValueChange);
+			pause.highQualityToggle.onValueChanged.AddListener(pause.highQualityValueChange);
+			pause.mediumQualityToggle.onValueChanged.AddListener(pause.mediumQualityValueChange);
 			ui.pauseDlg = pause;
 			root.SetActive(true);
 		}

@@ -1063,6 +1063,7 @@ public class GameUI : MonoBehaviour, MsgMediator
 			}
 		} else {
 			rank = RaceScene.instance.playerCarEngine.rankIdx;
+			if (rank > 1 && XGlobal.instance.curCfgMatch.type == XGameConfigs.MatchType.OneVsOne) rank = 4;
 		}
 		if (rank <= 3) {
 			AudioPlayer.Instance.playSound (XGlobal.GameSound.sfx_finish_win.ToString ());

@@ -24,6 +24,7 @@ public class GarageUI : MonoBehaviour, MsgMediator
 	void OnDestroy ()
 	{
 		MsgFacade.removeMediator (this);
+		mainMenu.removeMsgListener ();
 	}
 
 	public void handleMsg (MsgFacade.MsgType msgId, object body, System.Action action)

@@ -319,7 +319,7 @@ public class RatingDlg : BasePopupUI
 		{
 			Go.killAllTweensWithTarget(totalScore);
 			totalScore.text = totalScoreNum.ToString();
-            totalCoin.text = totalScore.text;
+            totalCoin.text = ((int)(totalScoreNum * (1f + (LocalDB.vipLv >= 0 ? XGlobal.instance.vipSet[LocalDB.vipLv].levelReward : 0f)))).ToString();
 			for (int i = 0; i < tipItems.Count; i++)
 			{
 				Go.killAllTweensWithTarget(tipItems[i]);

@@ -182,6 +182,7 @@ public class UILoading : MonoBehaviour
     {
         RiseSdk.Instance.CloseBanner();
         loadingComplete = false;
+        loadingOperation = null;
         taped = false;
 
         tipsTxt.gameObject.SetActive(true);
