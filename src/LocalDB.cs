@@ -179,18 +179,10 @@ public static class LocalDB
 		get { return PlayerPrefs.GetString("CountryCode", "NONE"); }
 	}
 
-	// asks the player's address, then its country
+	// the country of the device's region settings (IvyCloudNew's address and country lookups name outside hosts)
 	public static void checkCountryCode()
 	{
-		XGlobal.instance.StartCoroutine(IvyCloudNew.Instance.RequestIpAddress(ip => {
-			if (string.IsNullOrEmpty(ip))
-				return;
-			XGlobal.instance.StartCoroutine(IvyCloudNew.Instance.RequestCountryCode(ip.Trim(), data => {
-				JSONObject json = new JSONObject(data);
-				if (json.HasField("country_code") && !string.IsNullOrEmpty(json["country_code"].str))
-					PlayerPrefs.SetString("CountryCode", json["country_code"].str);
-			}));
-		}));
+		PlayerPrefs.SetString("CountryCode", System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName);
 	}
 
 	public static void updatePlayerRated(bool state)

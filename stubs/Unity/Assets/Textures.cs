@@ -39,9 +39,6 @@ namespace UnityEngine
 			}
 			return true;
 		}
-
-		// The bytes LoadImage kept (Unity would re-encode the pixels).
-		public byte[] EncodeToPNG() { return m_Bytes == null ? null : (byte[])m_Bytes.Clone(); }
 	}
 
 	public class RenderTexture : Texture

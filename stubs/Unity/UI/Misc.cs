@@ -9,25 +9,9 @@ namespace UnityEngine
 		public Vector3 GetPosition(int index) { return positions[index]; }
 	}
 
-	public struct AnimatorStateInfo
-	{
-		internal string state;
-
-		public bool IsName(string name) { return state == name; }
-	}
-
 	public class Animator : Behaviour
 	{
-		string state;
-
-		public void Play(string stateName) { state = stateName; }
-
-		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-		{
-			AnimatorStateInfo info = new AnimatorStateInfo();
-			info.state = state;
-			return info;
-		}
+		public void Play(string stateName) { }
 	}
 
 	public class Collider : Component { }
