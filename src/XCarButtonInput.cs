@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace XGame
 {
-	// A race control button: held down it is pressed with inputValue at maxValue.
+	// Part of the race stand-in: a race control button; held down it is pressed with inputValue at maxValue.
 	// During a guide pause, pressing an enabled button (two at once for Drift) ends the guide.
 	public class XCarButtonInput : XCarInput, IPointerDownHandler, IPointerUpHandler
 	{
