@@ -118,14 +118,15 @@ public static class LocalDB
 		return getLong("FreeDiamondStartTime");
 	}
 
-	public static void updateFreeCoinStartTime(long time)
+	// the free coin / diamond countdown starts now
+	public static void updateFreeCoinStartTime()
 	{
-		PlayerPrefs.SetString("FreeCoinStartTime", time.ToString());
+		PlayerPrefs.SetString("FreeCoinStartTime", nowSeconds().ToString());
 	}
 
-	public static void updateFreeDiamondStartTime(long time)
+	public static void updateFreeDiamondStartTime()
 	{
-		PlayerPrefs.SetString("FreeDiamondStartTime", time.ToString());
+		PlayerPrefs.SetString("FreeDiamondStartTime", nowSeconds().ToString());
 	}
 
 	#endregion

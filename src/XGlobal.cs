@@ -267,8 +267,7 @@ public class XGlobal : MonoBehaviour
 
 	public static void gc ()
 	{
-		GC.Collect ();
-		Resources.UnloadUnusedAssets ();
+		ObjectManager.Instance.clearAll ();
 	}
 
 	public static void DoBilling (int billingId)
@@ -338,7 +337,7 @@ public class XGlobal : MonoBehaviour
 			return;
 		}
 		LocalDB.updateGold (num);
-		LocalDB.updateFreeCoinStartTime (nowSeconds ());
+		LocalDB.updateFreeCoinStartTime ();
 		MsgFacade.sendMsg (MsgFacade.MsgType.GetFreeMoneySuccess);
 	}
 
@@ -347,7 +346,7 @@ public class XGlobal : MonoBehaviour
 		RiseSdk.Instance.ShowRewardAd (REWARD_DIAMOND, (id, watched) => {
 			if (watched) {
 				LocalDB.updateDiamond (FREE_DIAMOND_NUM);
-				LocalDB.updateFreeDiamondStartTime (nowSeconds ());
+				LocalDB.updateFreeDiamondStartTime ();
 				MsgFacade.sendMsg (MsgFacade.MsgType.GetFreeMoneySuccess);
 			}
 		});
@@ -362,11 +361,5 @@ public class XGlobal : MonoBehaviour
 				MsgFacade.sendMsg (MsgFacade.MsgType.GetFreeRepairSuccess, carIdx);
 			}
 		});
-	}
-
-	// Seconds since 1970 in local time, as the free coin dialogs count them.
-	static long nowSeconds ()
-	{
-		return (DateTime.Now.Ticks - TimeZone.CurrentTimeZone.ToLocalTime (new DateTime (1970, 1, 1, 0, 0, 0)).Ticks) / 10000000L;
 	}
 }

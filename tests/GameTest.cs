@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,6 +34,15 @@ namespace Tests
 			GuideItem.curGuideType = GuideItem.GuideType.None;
 			LocalDB.extraDataGetted = false;
 			LocalDB.load();
+		}
+
+		// Catches the messages sent on the bus, such as those to screens that no first-commit file holds.
+		protected class Recorder : MsgMediator
+		{
+			public readonly List<MsgFacade.MsgType> got = new List<MsgFacade.MsgType>();
+			public string name { get { return "Recorder"; } }
+			public Recorder() { MsgFacade.registorMediator(this); }
+			public void handleMsg(MsgFacade.MsgType msgId, object body, Action action) { got.Add(msgId); }
 		}
 
 		public virtual void Dispose()

@@ -11,15 +11,6 @@ namespace Tests
 	// Jobs 1-12: the Garage scene's menus and dialogs, played as the player plays them.
 	public class GarageJobsTests : GameTest
 	{
-		// Catches the messages sent to screens that no first-commit file holds.
-		class Catcher : MsgMediator
-		{
-			public readonly List<MsgFacade.MsgType> got = new List<MsgFacade.MsgType>();
-			public string name { get { return "catcher"; } }
-			public Catcher() { MsgFacade.registorMediator(this); }
-			public void handleMsg(MsgFacade.MsgType msgId, object body, Action action) { got.Add(msgId); }
-		}
-
 		// The Garage scene loaded as the first scene, main menu shown; ready: the server time is taken as come.
 		internal static GarageUI Garage(bool ready = true)
 		{
@@ -234,7 +225,7 @@ namespace Tests
 		{
 			LocalDB.updateForceGuide(false);
 			GarageUI g = Garage();
-			Catcher c = new Catcher();
+			Recorder c = new Recorder();
 			Press(g.transform, "MainMenu/BtnStart");
 			Host.Frames(3);
 			Assert.Contains(MsgFacade.MsgType.ShowGarage, c.got);
@@ -488,7 +479,7 @@ namespace Tests
 		{
 			GarageUI g = FullGarage();
 			MoreCarsAndLevels(Level("DESERT", 3, 6, XGameConfigs.PriceType.Gold, 3000f), Level("SNOW", 3, 20, XGameConfigs.PriceType.Diamond, 50f));
-			Catcher c = new Catcher();
+			Recorder c = new Recorder();
 			List<string> paths = new List<string> { "Unlock/Stars:Text", "Unlock/Price:Text", "Unlock/Btn:Button" };
 			for (int i = 0; i < 3; i++) {
 				paths.AddRange(new string[] { "L" + i + ":Button", "L" + i + "/AllStar/Text:Text", "L" + i + "/UnlockStar/Text:Text", "L" + i + "/New" });
@@ -617,7 +608,7 @@ namespace Tests
 			MoreCarsAndLevels();
 			MaintainTimerDlg dlg = g.maintainTimerDlg;
 			Transform t = dlg.transform;
-			Catcher c = new Catcher();
+			Recorder c = new Recorder();
 			LocalDB.updateCarReducedMaintainNum(0, 40);
 			LocalDB.startMaintainCar(0);
 			dlg.show();

@@ -133,13 +133,6 @@ namespace Tests
 			}
 		}
 
-		protected class Recorder : MsgMediator
-		{
-			public readonly List<MsgFacade.MsgType> got = new List<MsgFacade.MsgType>();
-			public string name { get { return "Recorder"; } }
-			public void handleMsg(MsgFacade.MsgType msgId, object body, Action action) { got.Add(msgId); }
-		}
-
 		static void Dialogs(GameUI ui)
 		{
 			List<string> p = new List<string> { "!RaceOverDlg:RaceOverDlg,Animator", "RaceOverDlg/BtnNext:Button", "!EventRatingDlg:EventRatingDlg",
@@ -611,7 +604,6 @@ namespace Tests
 			Assert.Equal("GLOBAL", C<Image>(kai, "Country").sprite.name);
 			Assert.Contains("rival1", LocalDB.getCurRankData(XGlobal.RankType.Global, Tag));
 			Recorder rec = new Recorder();
-			MsgFacade.registorMediator(rec);
 			Press(r, "Change");
 			Press(r, "Close");
 			Host.Frames(2);
@@ -628,7 +620,6 @@ namespace Tests
 			XGlobal.eventsMatchList.Add(NewMatch(XGameConfigs.MatchType.Classic));
 			RankDlg dlg = Rank(UnityEngine.Object.FindObjectOfType<GarageUI>().gameObject);
 			Recorder rec = new Recorder();
-			MsgFacade.registorMediator(rec);
 			dlg.setRankInfo("{\"status\":0}");
 			dlg.show();
 			Host.Frame();

@@ -123,7 +123,7 @@ namespace UnityEngine
 		{
 			if (mb.m_enableSent) { mb.m_enableSent = false; Call(mb, "OnDisable"); }
 			if (mb.m_awoken) Call(mb, "OnDestroy");
-			foreach (Coroutine co in coroutines) if (co.owner == mb) co.done = true;
+			mb.StopAllCoroutines();
 		}
 
 		static void DestroyObject(GameObject root)
