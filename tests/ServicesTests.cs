@@ -247,10 +247,18 @@ namespace Tests
 			JSONObject board = new JSONObject(Answer(l => net.RequestLeaderBoardsData("t", 0, 9, l, true, false)), -2, false, false);
 			Assert.Equal("cloud1", board.list[0]["u"].str);
 			Assert.Equal(900f, board.list[0]["s"].n);
+			LocalDB.updateCloudUid("rival");
+			Answer(l => net.SubmitScore("t", 1200, null, false, l));
+			LocalDB.updateCloudUid("cloud1");
+			board = new JSONObject(Answer(l => net.RequestLeaderBoardsData("t", 0, 9, l, false, false)), -2, false, false);
+			Assert.Equal(new[] { "cloud1", "rival", "cloud1" }, board.list.ConvertAll(r => r["u"].str));
+			Assert.Equal(new[] { 2f, 1f, 2f }, board.list.ConvertAll(r => r["r"].n));
 			Assert.Equal("{\"status\":1}", Answer(l => net.SetUserData("{\"gold\":5}", false, l)));
 			Assert.Equal("{\"gold\":5}", Answer(l => net.GetUserData(l, false)));
 			Assert.Equal("{\"status\":0}", Answer(l => net.VerifyCode("BAD", false, l)));
 			Assert.Equal("{\"notice\":\"\"}", Answer(l => net.GetNotice(false, l)));
+			cloud.Notice = "Double gold this weekend";
+			Assert.Equal("{\"notice\":\"Double gold this weekend\"}", Answer(l => net.GetNotice(false, l)));
 			cloud.Stop();
 			Assert.Null(Answer(l => net.GetNotice(false, l)));
 		}

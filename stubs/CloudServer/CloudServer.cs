@@ -33,6 +33,8 @@ public class CloudServer {
 	long seq;
 
 	public string BaseUrl { get; private set; }
+	// The notice that IvyCloud's a=notice hands out, as an operator sets it.
+	public string Notice = "";
 
 	public static CloudServer Start () {
 		TcpListener probe = new TcpListener (IPAddress.Loopback, 0);
@@ -98,7 +100,7 @@ public class CloudServer {
 		case "/index/getname":
 			return nick (need (f, "uuid"));
 		case "/index/mobile_sv":
-			return board (need (f, "tag"), need (f, "uid"), int.Parse (need (f, "start")), int.Parse (need (f, "end")));
+			return board (need (f, "tag"), need (f, "uid"), int.Parse (need (f, "start")), int.Parse (need (f, "end")), false);
 		case "/index/commit":
 			return commit (need (f, "tag"), need (f, "uid"), long.Parse (need (f, "score")), f["info"]);
 		case "/index/commit_info":
@@ -123,7 +125,7 @@ public class CloudServer {
 				uids[unicode] = "cloud" + (uids.Count + 1);
 			return uids[unicode];
 		case "rank":
-			return board (need (f, "tag"), need (f, "uid"), int.Parse (need (f, "start")), int.Parse (need (f, "end")));
+			return board (need (f, "tag"), need (f, "uid"), int.Parse (need (f, "start")), int.Parse (need (f, "end")), f["asc"] == "0");
 		case "submit":
 			return commit (need (f, "tag"), need (f, "uid"), long.Parse (need (f, "score")), f["info"]);
 		case "name":
@@ -139,7 +141,7 @@ public class CloudServer {
 			}
 			return userData.ContainsKey (uid) ? userData[uid] : "{}";
 		case "notice":
-			return "{\"notice\":\"\"}";
+			return "{\"notice\":" + ascii (JsonSerializer.Serialize (Notice, relaxed)) + "}";
 		case "verify":
 		case "mail_get":
 			return status (0);
@@ -149,9 +151,12 @@ public class CloudServer {
 		return null;
 	}
 
-	// The asker's own row first (when they have a score), then ranks start..end (0-based), best time first.
-	string board (string tag, string uid, int start, int end) {
-		List<Score> list = boards.ContainsKey (tag) ? boards[tag] : new List<Score> ();
+	// The asker's own row first (when they have a score), then ranks start..end (0-based), best time
+	// first, or highest score first when descending.
+	string board (string tag, string uid, int start, int end, bool descending) {
+		List<Score> list = boards.ContainsKey (tag) ? new List<Score> (boards[tag]) : new List<Score> ();
+		if (descending)
+			list.Sort ((a, b) => a.score != b.score ? b.score.CompareTo (a.score) : a.seq.CompareTo (b.seq));
 		StringBuilder sb = new StringBuilder ("[");
 		int own = list.FindIndex (s => s.uid == uid);
 		if (own >= 0)
