@@ -328,6 +328,7 @@ public static class LocalDB
 	public static void startMaintainCar(int idx)
 	{
 		PlayerPrefs.SetString("CarRepairStart" + idx, nowSeconds().ToString());
+		updatecurCarrepairvalue(XGameConfigs.instance.cars[idx].name, -1f);
 	}
 
 	// repair progress shown by the maintain dialogs, -1 when none

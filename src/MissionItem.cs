@@ -44,7 +44,7 @@ public class MissionItem : BasePopupUI
 		if (LocalDB.vipLv>=0) {
 			vipReward = XGlobal.instance.vipSet[LocalDB.vipLv].achievementReward;
 		}
-		XGameConfigs.MissionSet ms=XGameConfigs.instance.achievements[itemId];
+		XGameConfigs.MissionSet ms = type == MissionDlg.ContentType.Task ? XGameConfigs.instance.dailyTasks[itemId] : XGameConfigs.instance.achievements[itemId];
 		if(type==MissionDlg.ContentType.Task){
 			ms=XGameConfigs.instance.dailyTasks[itemId];
 			if (LocalDB.vipLv>=0) {
@@ -71,7 +71,7 @@ public class MissionItem : BasePopupUI
 		if (LocalDB.vipLv>=0) {
 			vipReward = XGlobal.instance.vipSet[LocalDB.vipLv].achievementReward;
 		}
-		XGameConfigs.MissionSet ms=XGameConfigs.instance.achievements[id];
+		XGameConfigs.MissionSet ms = tp == MissionDlg.ContentType.Task ? XGameConfigs.instance.dailyTasks[id] : XGameConfigs.instance.achievements[id];
 		if(tp==MissionDlg.ContentType.Task){
 			ms=XGameConfigs.instance.dailyTasks[id];
 			if (LocalDB.vipLv>=0) {

@@ -132,7 +132,7 @@ namespace Tests
 			return g;
 		}
 
-		// Adds the gift cars, a repair achievement (MissionItem reads achievements[id] even for a task) and levels after the first.
+		// Adds the gift cars, a repair achievement and levels after the first.
 		static void MoreCarsAndLevels(params XGameConfigs.MatchLevel[] levels)
 		{
 			List<XGameConfigs.MissionSet> ach = new List<XGameConfigs.MissionSet>(XGameConfigs.instance.achievements);
@@ -362,8 +362,7 @@ namespace Tests
 		[Fact]
 		public void Mission_ListsProgressPaysFinishedOnceScrollsToReward()
 		{
-			Garage();
-			MoreCarsAndLevels();
+			Garage(); // 3 daily tasks, all shown today, and 2 achievements
 			XGlobal.instance.vipSet[0].achievementReward = 0.5f;
 			LocalDB.updateVipLevel(0);
 			XGlobal.instance.updateTask(XGameConfigs.MissionType.TotalMatch, 3);
@@ -412,7 +411,7 @@ namespace Tests
 			Seen(t, "Achieve");
 			Assert.Same(dlg.achievePanel, dlg.scroll.content);
 			Host.RunFor(0.2f);
-			Assert.Equal(100f, dlg.achievePanel.anchoredPosition.y);
+			Assert.Equal(150f, dlg.achievePanel.anchoredPosition.y);
 			Transform rank = item(dlg.achievePanel, "Rank1st");
 			Assert.Equal("5/5", TextAt(rank, "Progress"));
 			Assert.Equal("15", TextAt(rank, "Dia/Text"));

@@ -659,12 +659,20 @@ namespace Tests
 			Assert.Equal(90f, m.maintainProgress.Value);
 			Assert.False(Active(t, "BtnFinish"));
 			Assert.Equal("100", TextAt(money, "BG-diamond/Lab-Money"));
+			// Closed without repairing, then more wear: the repair runs from the new wear, not the closed bar.
+			m.hide();
+			Host.Frames(2);
+			LocalDB.updateCarReducedMaintainNum(1, 10);
+			MsgFacade.sendMsg(MsgFacade.MsgType.ShowMaintainDlg);
+			Assert.Equal("00:02:00", m.maintainTime.text);
 			Press(t, "BtnRepair");
-			Assert.Equal(70, LocalDB.gold);
-			Assert.Equal("70", TextAt(money, "BG-diamond/Lab-Money"));
+			Assert.Equal(40, LocalDB.gold);
+			Assert.Equal("40", TextAt(money, "BG-diamond/Lab-Money"));
 			Assert.True(LocalDB.getCarStartMaintainTime(1) > 0);
 			Assert.False(Active(t, "BtnRepair"));
-			Host.RunFor(30f);
+			Host.Frame();
+			Assert.InRange(m.maintainProgress.Value, 79.5f, 80.5f);
+			Host.RunFor(90f);
 			Assert.InRange(m.maintainProgress.Value, 94.5f, 95.5f);
 			Assert.StartsWith("00:00:", m.maintainTime.text);
 			Press(t, "BtnFinish");
