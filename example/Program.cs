@@ -50,7 +50,8 @@ namespace Example
 			for (int i = 0; i < 60 && !GameUI.levelComplete; i++) {
 				Host.RunFor(1f);
 				if (i % 5 == 4) {
-					Console.WriteLine("race: time " + ui.totalTime.text + ", speed " + ui.speed.text + ", rank " + ui.rankIdx.text);
+					string front = ui.frontCarTip.gameObject.activeSelf ? ui.frontCarTip.Find("Name").GetComponent<Text>().text + " " + ui.frontCarDis.text + " m ahead" : "none ahead";
+					Console.WriteLine("race: time " + ui.totalTime.text + ", speed " + ui.speed.text + ", rank " + ui.rankIdx.text + ", " + front);
 				}
 			}
 			Host.RunFor(2f);

@@ -6,8 +6,9 @@ using XGame;
 // Stand-in for the physics-driven race: a car (XCarController) per racer of the current match plus
 // the player's, on a straight track of laps; each car is a distance that grows with its speed.
 // The cars start on a grid (gridGap apart, the player at the match's playerStartIdx), are ranked
-// by distance (finished ones by time), and the race reports laps and rank to GameUI and ends with
-// GameUI.gameOver when the player has run the match's laps (Elimination: when the player is out or alone).
+// by distance (finished ones by time) and placed at (0, 0, distance), and the race reports laps, rank
+// and the front-car tip (the car just ahead and its gap) to GameUI and ends with GameUI.gameOver
+// when the player has run the match's laps (Elimination: when the player is out or alone).
 // Guide items (in track order) fire when the player passes their position.z. Speeds: the car's
 // topSpeed (km/h, 200 when unset), times the racer's performance for the AI. Leaving the finished
 // guide race (BackToGarage) clears LocalDB.hasForceGuide.
@@ -33,6 +34,7 @@ public class RaceScene : MonoBehaviour, MsgMediator
 	int playerRank = 0;
 	int nextGuide = 0;
 	Collider playerCollider;
+	XCarController frontCar;
 
 	void Awake()
 	{
@@ -123,6 +125,15 @@ public class RaceScene : MonoBehaviour, MsgMediator
 			playerRank = playerCarEngine.rankIdx;
 			GameUI.instance.updateRankIdx(playerRank, true);
 		}
+		// the car just ahead, or the player's own when leading (the tip hidden)
+		XCarController front = playerRank > 1 ? racers[playerRank - 2] : playerCarEngine;
+		int gap = (int)(front.distance - playerCarEngine.distance);
+		if (front != frontCar) {
+			frontCar = front;
+			GameUI.instance.resetFrontCar(playerRank > 1, front.carName, front.transform.position, gap);
+		} else if (playerRank > 1) {
+			GameUI.instance.updateFrontCarTip(front.transform.position, gap);
+		}
 		if (match.type == XGameConfigs.MatchType.OneVsOne && racers.Count > 1) {
 			GameUI.instance.updateVsCarDis((int)Mathf.Abs(racers[0].distance - racers[1].distance));
 		}
@@ -136,6 +147,7 @@ public class RaceScene : MonoBehaviour, MsgMediator
 		racers.Sort(compareRank);
 		for (int i = 0; i < racers.Count; i++) {
 			racers[i].rankIdx = i + 1;
+			racers[i].transform.position = new Vector3(0f, 0f, racers[i].distance);
 		}
 	}
 
@@ -208,6 +220,11 @@ public class RaceScene : MonoBehaviour, MsgMediator
 		if (frames / time < 20f && LocalDB.isHighQuality()) {
 			LocalDB.updateHighQuality(false);
 		}
+	}
+
+	void OnDestroy()
+	{
+		MsgFacade.removeMediator(this);
 	}
 
 	public void handleMsg(MsgFacade.MsgType msgId, object body, System.Action action)

@@ -109,6 +109,9 @@ public class XCarController : MonoBehaviour
 	public void setNitroState(NosState state, bool perfect)
 	{
 		nosState = state;
+		if (!isAI) {
+			GameUI.instance.showNitro1Bg(state != NosState.None);
+		}
 		if (perfect) {
 			GameUI.instance.perfectNitroCount++;
 			GameUI.instance.resetTip(GameUI.TipType.PerfectNitro, true);

@@ -274,6 +274,9 @@ namespace Tests
 		{
 			Boot();
 			LocalDB.updateLevelBestTime(0, 1, 5f);
+			XGameConfigs.Match trial = XGameConfigs.instance.matchLevels[0].matches[1];
+			trial.racers = new XGameConfigs.Racer[] { new XGameConfigs.Racer { carIndex = 2, carName = "Cobra", performance = 0.6f } };
+			trial.playerStartIdx = 1;
 			XGlobal.curSubLv = 1;
 			UILoading.LoadGameLevel(Scenes.RaceSceneName);
 			Host.Frames(2);
@@ -291,7 +294,13 @@ namespace Tests
 			Assert.Equal("00:05:00", ui.bestTime.text);
 			Assert.False(ui.vsCarTip.gameObject.activeSelf);
 			Assert.Equal(Color.white, ui.totalTime.color);
-			Host.RunFor(6f);
+			Assert.True(ui.frontCarTip.gameObject.activeSelf);
+			Assert.Equal("Cobra 5", Texts(ui.frontCarTip, "Name", "Dis"));
+			Host.RunFor(3.5f);
+			Assert.Equal("Cobra 3", Texts(ui.frontCarTip, "Name", "Dis"));
+			Assert.Equal(0f, ui.frontCarTip.anchoredPosition.x);
+			Host.RunFor(2.5f);
+			Assert.False(ui.frontCarTip.gameObject.activeSelf);
 			Assert.Equal("180", ui.speed.text);
 			Assert.StartsWith("00:06:", ui.totalTime.text);
 			Assert.Equal(Color.red, ui.totalTime.color);
@@ -478,8 +487,10 @@ namespace Tests
 			Assert.Equal("2/2", ui.lap.text);
 			Down(b, "Control-Touch/BtnNitroL");
 			Assert.True(Active(b, "PerfectNitroTip"));
+			Assert.True(Active(b, "Nos1_BG") && !Active(b, "BG"));
 			Host.RunFor(2f);
 			Up(b, "Control-Touch/BtnNitroL");
+			Assert.True(!Active(b, "Nos1_BG") && Active(b, "BG"));
 			Until(() => ui.ratingDlg.isShow, 30f);
 			RatingDlg r = ui.ratingDlg;
 			Assert.Equal("1", r.rankIdx.text);
