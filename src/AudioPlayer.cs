@@ -219,19 +219,13 @@ public class AudioPlayer : MonoBehaviour
 		int count = sounds.Count;
 		for(int i_2 = 0; i_2 < count; i_2++)
 		{
-			if(null != sounds[i_2].clip)
-			{
-				soundNames.Add(sounds[i_2].clip.name);
-			}
+			soundNames.Add(null != sounds[i_2].clip ? sounds[i_2].clip.name : null);
 		}
 		
 		count = musics.Count;
 		for(int i_2 = 0; i_2 < count; i_2++)
 		{
-			if(null != musics[i_2].clip)
-			{
-				musicNames.Add(musics[i_2].clip.name);
-			}
+			musicNames.Add(null != musics[i_2].clip ? musics[i_2].clip.name : null);
 		}
 	}
 	
@@ -254,7 +248,8 @@ public class AudioPlayer : MonoBehaviour
 				{
 					if(lastPlayedSounds.Count + 1 > MaxLastSoundCount)
 					{
-						lastPlayedSounds.RemoveAt(0);
+						int oldest = lastPlayedSounds.FindIndex(id => null == soundSrcs[id] || !soundSrcs[id].loop);
+						lastPlayedSounds.RemoveAt(oldest < 0 ? 0 : oldest);
 					}
 					
 					lastPlayedSounds.Add(soundId);

@@ -207,14 +207,14 @@ public class EventRatingDlg : BasePopupUI
 		rankGetting = true;
 		if ((int)(RaceScene.instance.playerCarEngine.totalRunTime * 1000) < lastBestRacingTime || lastBestRacingTime < 0 || string.IsNullOrEmpty(LocalDB.getCurRankData(XGlobal.RankType.Global, XGlobal.instance.curCfgMatch.newRankTag))) {
 			IvyCloudNew.Instance.RequestLeaderBoardsData(XGlobal.instance.curCfgMatch.newRankTag, 0, 0, dataStr => {
-				if (gameObject != null && this != null && rankGetting) {
+				if (this != null && gameObject != null && rankGetting) {
 					rankGetting = false;
 					setRankInfo(dataStr);
 					showMyRankPanel();
 				}
 			});
 			DelayInvoke.delayDo(() => {
-				if (gameObject != null && this != null && rankGetting) {
+				if (this != null && gameObject != null && rankGetting) {
 					rankGetting = false;
 					setRankInfo(LocalDB.getCurRankData(XGlobal.RankType.Global, XGlobal.instance.curCfgMatch.newRankTag));
 					showMyRankPanel();
@@ -222,7 +222,7 @@ public class EventRatingDlg : BasePopupUI
 			}, 5);
 		} else {
 			DelayInvoke.delayDo(() => {
-				if (gameObject != null && this != null && rankGetting) {
+				if (this != null && gameObject != null && rankGetting) {
 					rankGetting = false;
 					setRankInfo(LocalDB.getCurRankData(XGlobal.RankType.Global, XGlobal.instance.curCfgMatch.newRankTag));
 					showMyRankPanel();
@@ -237,6 +237,7 @@ public class EventRatingDlg : BasePopupUI
 	{
 		List<JSONObject> dataRow = null;
 		try {
+			rankSuccess = false;
 			playerTime = (int)(RaceScene.instance.playerCarEngine.totalRunTime * 1000);
 			int size = 100;
 			int num = 0;

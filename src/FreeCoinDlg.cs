@@ -170,7 +170,7 @@ public class FreeCoinDlg : BasePopupUI
 	private void updateFreeDiamondState(bool state)
 	{
 		bool adState = RiseSdk.Instance.HasRewardAd();
-		diamondCounting = !state;
+		diamondCounting = !state || !adState;
 		freeDiamondBtn.interactable = state&& adState;
 		diamondCountDownTxt.gameObject.SetActive(!state);
 		freeDiamondBtn.transform.Find("Text").gameObject.SetActive(state);

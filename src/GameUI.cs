@@ -383,6 +383,7 @@ public class GameUI : MonoBehaviour, MsgMediator
 							if (hideComplete != null) {
 								hideComplete ();
 							}
+							bgMask.gameObject.SetActive (false);
 						});
 					}, delayHideTime));
 				});
@@ -675,7 +676,7 @@ public class GameUI : MonoBehaviour, MsgMediator
 		}
 		rankGetting = true;
 		IvyCloudNew.Instance.RequestLeaderBoardsData (XGlobal.instance.curCfgMatch.newRankTag, 0, 99, (dataStr) => {
-			if (gameObject != null && this != null 
+			if (this != null && gameObject != null 
 				&& rankGetting) {
 				rankGetting = false;
 				if (waitMask != null) {
@@ -687,7 +688,7 @@ public class GameUI : MonoBehaviour, MsgMediator
 			}
 		});
 		DelayInvoke.delayDo (() => {
-			if (gameObject != null && this != null 
+			if (this != null && gameObject != null 
 				&& rankGetting) {
 				rankGetting = false;
 				if (waitMask != null) {

@@ -106,7 +106,7 @@ public class IvyCloudNew {
                 
                 JSONObject jsonObj1=jsonObjArr.Count>0?jsonObjArr[0]:null;
                 if(jsonObj1==null||(jsonObj1.HasField("u")&&!jsonObj1["u"].str.Equals(GetUid()))){
-                    string json="{\"r\":-1,\"u\":\""+GetUid()+"\",\"i\":\"{\\\"nick\\\":\\\""+LocalDB.getDriverName()+"\\\"}\",\"s\":-1}";
+                    string json="{\"r\":-1,\"u\":\""+GetUid()+"\",\"i\":\"{\\\"nick\\\":\\\""+LocalDB.getDriverName().Replace("\\","\\\\u005c").Replace("\"","\\\\u0022")+"\\\"}\",\"s\":-1}";
                     jsonObj1=new JSONObject(json, -2, false, false);
                     jsonObjArr.Insert(0,jsonObj1);
                     data=new JSONObject(jsonObjArr.ToArray()).ToString();
@@ -136,7 +136,7 @@ public class IvyCloudNew {
     }
     
     public void RegisterUser(string name,System.Action<string> listener){
-        string info="{\"nick\":\""+name+"\"}";
+        string info="{\"nick\":\""+name.Replace("\\","\\u005c").Replace("\"","\\u0022")+"\"}";
         IvyHttpHelper.Instance.MakeRequest(GetUrl(RequestCommand.Register),delegate(string data) {
             LogManager.LogInfo("RegisterUser: " + data);
             if(listener!=null)

@@ -154,7 +154,7 @@ public class MaintainDlg : BasePopupUI
 	{
         int mutipule = LocalDB.getCarReducedMaintainNum(LocalDB.curCarIdx);
         int cost = mutipule * LocalDB.curCarIdx * 3;
-        if (LocalDB.gold > cost)
+        if (LocalDB.gold >= cost)
         {
             LocalDB.updateGold(-cost);
             LocalDB.startMaintainCar(LocalDB.curCarIdx);

@@ -18,7 +18,6 @@ public class RaceOverDlg : BasePopupUI {
 			rankList[i].Find ("Lab-Time").GetComponent<Text> ().text = XUtils.Tools.convertToMinuteTime ((int)(racers [i].totalRunTime * 1000));
 			} else {
 				rankList[i].gameObject.SetActive (false);
-				rankList.RemoveAt (i);
 			}
 		}
 	}
@@ -61,7 +60,6 @@ public class RaceOverDlg : BasePopupUI {
 				txt.color=color;
 			} else {
 				rankList[i].gameObject.SetActive (false);
-				rankList.RemoveAt (i);
 			}
 		}
 

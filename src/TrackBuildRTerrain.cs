@@ -416,14 +416,14 @@ public class TrackBuildRTerrain
 			int z = Mathf.RoundToInt((position.z + trackOffset.z) / trackBounds.size.z * terrainScale.z * terrainData.heightmapHeight);
 			x = Mathf.Clamp(x, 0, heightmapWidth - 1);
 			z = Mathf.Clamp(z, 0, heightmapHeight - 1);
-			position.y = heights[z, x] * terrain.terrainData.size.y - terrainHeightOffset + conformAccuracy;
+			position.y = heights[z, x] * terrain.terrainData.size.y + terrainHeightOffset * heightScale + conformAccuracy;
 			trackPoint.position = position;
 			Vector3 controlPoint = trackPoint.forwardControlPoint;
 			x = Mathf.RoundToInt((controlPoint.x + trackOffset.x) / trackBounds.size.x * terrainScale.x * terrainData.heightmapWidth);
 			z = Mathf.RoundToInt((controlPoint.z + trackOffset.z) / trackBounds.size.z * terrainScale.z * terrainData.heightmapHeight);
 			x = Mathf.Clamp(x, 0, heightmapWidth - 1);
 			z = Mathf.Clamp(z, 0, heightmapHeight - 1);
-			controlPoint.y = heights[z, x] * terrain.terrainData.size.y - terrainHeightOffset + conformAccuracy;
+			controlPoint.y = heights[z, x] * terrain.terrainData.size.y + terrainHeightOffset * heightScale + conformAccuracy;
 			trackPoint.forwardControlPoint = controlPoint;
 			trackPoint.isDirty = true;
 		}

@@ -83,6 +83,7 @@ public class UIProgressBar : MonoBehaviour
     /// </summary>
     public void setValueNoTween(float value, bool updateColor = false)
     {
+        if (co != null) { StopCoroutine(co); }
         progValue = Mathf.Clamp(value, 0.0f, maxValue_);
         progSize = valueToSize(progValue);
         valueTransform.sizeDelta = new Vector2(progSize, valueTransform.sizeDelta.y);

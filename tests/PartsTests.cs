@@ -152,6 +152,8 @@ namespace Tests
 
 			GameObject combo = Host.Tree("!Combo:MeshFilter,MeshRenderer,CombineMesh", "A:MeshFilter", "B:MeshFilter");
 			Transform a = combo.transform.Find("A"), b = combo.transform.Find("B");
+			combo.transform.position = new Vector3(100f, 0f, 0f);
+			combo.transform.localScale = new Vector3(2f, 2f, 2f);
 			a.localPosition = new Vector3(10f, 0f, 0f);
 			b.localPosition = new Vector3(0f, 0f, 5f);
 			a.GetComponent<MeshFilter>().sharedMesh = Triangle();
@@ -279,6 +281,12 @@ namespace Tests
 			Assert.Equal(track[2].position.y, track[2].sampledPoints[0].y, 2);
 			Assert.Equal(track[0].position.y, track[2].sampledPoints[track[2].storedPointSize - 1].y, 2);
 			Assert.False(track[1].isDirty);
+
+			track = BuildTrack(out terrain, -1f);
+			terrain.transform.position = new Vector3(0f, -30f, 0f);
+			TrackBuildRTerrain.ConformTrack(track, terrain);
+			Assert.Equal(10f / 64f * 600f - 30f + 0.2f, track[0].position.y, 2);
+			Assert.Equal(10f / 64f * 600f - 30f + 0.2f, track[0].forwardControlPoint.y, 2);
 		}
 	}
 }

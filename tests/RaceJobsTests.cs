@@ -306,6 +306,11 @@ namespace Tests
 			Assert.Equal(Color.red, ui.totalTime.color);
 			Assert.InRange(ui.nitroBar.value, 0.33f, 0.36f);
 			Assert.False(cd.gameObject.activeSelf);
+			ui.showBlackBgMask(0f, 0.1f, null, 0f, 0.1f, null);
+			Host.RunFor(0.1f);
+			Assert.True(Active(ui.transform, "BgMask"));
+			Host.RunFor(0.3f);
+			Assert.False(Active(ui.transform, "BgMask"));
 		}
 
 		[Fact]

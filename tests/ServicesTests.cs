@@ -79,10 +79,12 @@ namespace Tests
 			GameObject go = Host.Tree("!Audio:AudioPlayer");
 			AudioPlayer player = go.GetComponent<AudioPlayer>();
 			player.sounds = new List<AudioPlayer.AudioSet> {
+				new AudioPlayer.AudioSet(),
 				new AudioPlayer.AudioSet { clip = new AudioClip { name = "click" } },
 				new AudioPlayer.AudioSet { clip = new AudioClip { name = "engine" }, loop = true, volume = 0.5f }
 			};
 			player.musics = new List<AudioPlayer.AudioSet> {
+				new AudioPlayer.AudioSet(),
 				new AudioPlayer.AudioSet { clip = new AudioClip { name = "bgm_a" }, loop = true, volume = 0.8f },
 				new AudioPlayer.AudioSet { clip = new AudioClip { name = "bgm_b" }, loop = true }
 			};
@@ -111,14 +113,15 @@ namespace Tests
 			Assert.Equal(0.4f, bgmA.volume);
 
 			player.playSound("click");
-			player.playSound(1);
+			player.playSound(2);
 			player.playSound("missing");
 			Assert.True(click.isPlaying && engine.isPlaying);
-			player.stopSound(0);
+			player.stopSound(1);
 			Assert.False(click.isPlaying);
 
 			player.playMusic("bgm_a");
-			player.playMusic(1);
+			Assert.True(bgmA.isPlaying);
+			player.playMusic(2);
 			Assert.False(bgmA.isPlaying);
 			Assert.True(bgmB.isPlaying);
 			player.pauseMusic();
@@ -126,6 +129,9 @@ namespace Tests
 			player.resumeMusic();
 			Assert.True(bgmB.isPlaying);
 
+			for (int i = 0; i < 5; i++) {
+				player.playSound("click");
+			}
 			player.updateAudioState(false);
 			Assert.False(engine.isPlaying || bgmB.isPlaying);
 			player.playSound("click");
@@ -135,7 +141,7 @@ namespace Tests
 			Assert.True(bgmA.isPlaying);
 
 			player.destroyMusic("bgm_a");
-			player.destroySound(0);
+			player.destroySound(1);
 			player.resumeMusic();
 			Host.Frame();
 			Assert.Null(Src(player, "Music/bgm_a"));

@@ -104,6 +104,17 @@ namespace UnityEngine
 			}
 		}
 
+		public Matrix4x4 worldToLocalMatrix
+		{
+			get
+			{
+				Vector3 s = m_localScale;
+				Matrix4x4 local = Matrix4x4.TRS(Vector3.zero, Quaternion.identity, new Vector3(1f / s.x, 1f / s.y, 1f / s.z))
+					* Matrix4x4.Rotate(Quaternion.Inverse(m_localRotation)) * Matrix4x4.TRS(-m_localPosition, Quaternion.identity, Vector3.one);
+				return (object)m_parent == null ? local : local * m_parent.worldToLocalMatrix;
+			}
+		}
+
 		public Vector3 TransformPoint(Vector3 p) { return position + rotation * Vector3.Scale(lossyScale, p); }
 
 		public Vector3 InverseTransformPoint(Vector3 p)
