@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Jobs 1-12: the Garage scene's menus and dialogs, played as the player plays them.
+	// The Garage scene's menus and dialogs, played as the player plays them.
 	public class GarageJobsTests : GameTest
 	{
 		// The Garage scene loaded as the first scene, main menu shown; ready: the server time is taken as come.

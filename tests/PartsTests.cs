@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Jobs 31-32: the small components seen through frames, and the track's terrain merge.
+	// The small components seen through frames, and the track's terrain merge.
 	public class PartsTests : GameTest
 	{
 		static T Build<T>(string root, params string[] paths) where T : Component

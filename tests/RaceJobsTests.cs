@@ -239,11 +239,11 @@ namespace Tests
 		}
 	}
 
-	// Jobs 13-25, one test each (plus the cloud-down and outside-the-race paths of 21-23 and the guide's tilt).
+	// The race scene's jobs, one test each, plus the cloud-down and outside-the-race paths and the guide's tilt.
 	public class RaceJobsTests : RaceTest
 	{
 		[Fact]
-		public void Job13_Loading_ShowsRacers_TapStartsCountdown_SlowDeviceMediumQuality()
+		public void Loading_ShowsRacers_TapStartsCountdown_SlowDeviceMediumQuality()
 		{
 			Boot();
 			XGlobal.curSubLv = 2;
@@ -270,7 +270,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job14_Countdown_ThenHud_TrialTimes_BestTimeRed()
+		public void Countdown_ThenHud_TrialTimes_BestTimeRed()
 		{
 			Boot();
 			LocalDB.updateLevelBestTime(0, 1, 5f);
@@ -314,7 +314,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job15_Elimination_LastCarOutEvery20s_WithTip()
+		public void Elimination_LastCarOutEvery20s_WithTip()
 		{
 			Boot();
 			GameUI ui = Race(AddMatch(XGameConfigs.MatchType.Elimination, 1.1f, 0.85f, 0.8f));
@@ -336,7 +336,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job16_Controls_Touch_SwitchToTilt_Clamp_DeadZone_Camera()
+		public void Controls_Touch_SwitchToTilt_Clamp_DeadZone_Camera()
 		{
 			Boot();
 			GameUI ui = Race(1);
@@ -369,7 +369,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job16_TiltInGuide_OnlyFromDirectionOn()
+		public void TiltInGuide_OnlyFromDirectionOn()
 		{
 			Boot(true);
 			GameUI ui = Race(0);
@@ -390,7 +390,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job17_Guide_Choice_DirectionHands_GuideEndRates()
+		public void Guide_Choice_DirectionHands_GuideEndRates()
 		{
 			Boot(true);
 			GameUI ui = Race(0);
@@ -425,7 +425,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job18_Pause_StopsRace_Settings_ContinueResumes()
+		public void Pause_StopsRace_Settings_ContinueResumes()
 		{
 			Boot();
 			XGlobal.curSubLv = 1;
@@ -459,7 +459,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job18_PauseRestartReloads_ExitToGarage()
+		public void PauseRestartReloads_ExitToGarage()
 		{
 			Boot();
 			GameUI ui = Race(1);
@@ -479,7 +479,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job19_Rating_DuelWon_StarsScoreVipGold_Saved()
+		public void Rating_DuelWon_StarsScoreVipGold_Saved()
 		{
 			Boot();
 			LocalDB.updateVipLevel(0);
@@ -518,7 +518,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job20_RaceOver_Ranked_NextToRatingAfterOut()
+		public void RaceOver_Ranked_NextToRatingAfterOut()
 		{
 			Boot();
 			GameUI ui = Race(0);
@@ -544,7 +544,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job21_EventRating_Rewards_UploadsBetterTime_FiveRowsRoundRank()
+		public void EventRating_Rewards_UploadsBetterTime_FiveRowsRoundRank()
 		{
 			cloud = CloudServer.Start();
 			Boot();
@@ -583,7 +583,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job21_CloudDown_RankFailed_NoBestTimeSaved()
+		public void CloudDown_RankFailed_NoBestTimeSaved()
 		{
 			CloudServer.Start().Stop();
 			Boot();
@@ -598,7 +598,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job22_RankDlg_CloudRows_PlayerRow_CloseToMaintain()
+		public void RankDlg_CloudRows_PlayerRow_CloseToMaintain()
 		{
 			cloud = CloudServer.Start();
 			Boot();
@@ -629,7 +629,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job22_RankDlgOutsideRace_Failed_Change_Close()
+		public void RankDlgOutsideRace_Failed_Change_Close()
 		{
 			Boot();
 			LocalDB.updateVipLevel(0);
@@ -666,7 +666,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job23_Maintain_GoldRepairTimer_DiamondFinish_Next()
+		public void Maintain_GoldRepairTimer_DiamondFinish_Next()
 		{
 			MaintainDlg m = Maintain(100, false);
 			Transform t = m.transform, money = GameUI.instance.moneyPanel;
@@ -703,7 +703,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job23_Maintain_NotEnoughGold_VideoRepairs()
+		public void Maintain_NotEnoughGold_VideoRepairs()
 		{
 			MaintainDlg m = Maintain(20, true);
 			Transform t = m.transform;
@@ -719,7 +719,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job24_InnerShop_Boxes_NotEnough_Closes()
+		public void InnerShop_Boxes_NotEnough_Closes()
 		{
 			Boot();
 			LocalDB.updateDiamond(60);
@@ -739,7 +739,7 @@ namespace Tests
 		}
 
 		[Fact]
-		public void Job25_Pay_SuccessGrants_FailureRecorded_Abnormal()
+		public void Pay_SuccessGrants_FailureRecorded_Abnormal()
 		{
 			Boot();
 			GameUI ui = Race(1);

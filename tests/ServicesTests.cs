@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-	// Jobs 26-30: the message bus, sound, the cloud calls, image download and the configs' salt.
+	// The message bus, sound, the cloud calls, image download and the configs' salt.
 	public class ServicesTests : GameTest
 	{
 		class Probe : MsgMediator
