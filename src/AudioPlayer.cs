@@ -110,14 +110,14 @@ public class AudioPlayer : MonoBehaviour
 			{
 				musicSrcs = new AudioSource[musics.Count];
 				
-				Transform soundRoot = this.transform.Find("Music");
-				if(null != soundRoot)
+				Transform musicRoot = this.transform.Find("Music");
+				if(null != musicRoot)
 				{
 					for(int i = musics.Count - 1; i >= 0; i--)
 					{
 						if(null != musics[i].clip)
 						{
-							musicSrcs[i] = soundRoot.Find(musics[i].clip.name).GetComponent<AudioSource>();
+							musicSrcs[i] = musicRoot.Find(musics[i].clip.name).GetComponent<AudioSource>();
 						}
 					}
 				}
@@ -217,15 +217,15 @@ public class AudioPlayer : MonoBehaviour
 			return;
 		
 		int count = sounds.Count;
-		for(int i_2 = 0; i_2 < count; i_2++)
+		for(int i = 0; i < count; i++)
 		{
-			soundNames.Add(null != sounds[i_2].clip ? sounds[i_2].clip.name : null);
+			soundNames.Add(null != sounds[i].clip ? sounds[i].clip.name : null);
 		}
 		
 		count = musics.Count;
-		for(int i_2 = 0; i_2 < count; i_2++)
+		for(int i = 0; i < count; i++)
 		{
-			musicNames.Add(null != musics[i_2].clip ? musics[i_2].clip.name : null);
+			musicNames.Add(null != musics[i].clip ? musics[i].clip.name : null);
 		}
 	}
 	
@@ -343,8 +343,7 @@ public class AudioPlayer : MonoBehaviour
 			return;
         }
 		
-		int musicId_2 = musicNames.IndexOf(musicName);
-		playMusic(musicId_2);
+		playMusic(musicNames.IndexOf(musicName));
 	}
 	
 	/// <summary>
