@@ -22,10 +22,10 @@ public class PauseDlg : BasePopupUI
 		if(!XGlobal.eventRacing){
 			GameUI.instance.pauseGame ();
 		}
-		Vector2 mr = musicHandle.anchoredPosition;
-		mr.x = -9;
-		musicHandle.anchoredPosition = mr;
-		soundHandle.anchoredPosition = mr;
+		Vector2 handlePos = musicHandle.anchoredPosition;
+		handlePos.x = -9;
+		musicHandle.anchoredPosition = handlePos;
+		soundHandle.anchoredPosition = handlePos;
 		init ();
 
 		if (!LocalDB.hasFreeAd) {

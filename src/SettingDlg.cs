@@ -81,7 +81,7 @@ public class SettingDlg : BasePopupUI {
     }
 
     public void mediumQualityValueChange (bool state) {
-        LocalDB.updateHighQuality(state == false);
+        LocalDB.updateHighQuality(!state);
     }
 
     public override void HideAnimationEnd()

@@ -138,14 +138,14 @@ public class TipManager : MonoBehaviour {
     }
 
     public bool onBack () {
-        var flag = getCarTip.gameObject.activeSelf || payPushTip.gameObject.activeSelf
+        var anyTipShown = getCarTip.gameObject.activeSelf || payPushTip.gameObject.activeSelf
             || ratePushTip.gameObject.activeSelf || suggestion.gameObject.activeSelf;
 
         setGetCarTip(false, -1);
         setPayPushTip(false, null);
         setRatePushTip(false);
         submitSuggestion(); // if no choice, close suggestion.
-        return flag;
+        return anyTipShown;
     }
 
     public void submitSuggestion () {

@@ -19,12 +19,12 @@ public class UICommentBoard : MonoBehaviour {
     void Update () {
         // keep line end at the screen position of the world endpoint.
         Vector2 pinpoint = RectTransformUtility.WorldToScreenPoint(mainCamera, worldEndpoint.position);
-        Vector2 pinpoint2;
+        Vector2 localPoint;
 
-        RectTransform right = canvas.transform as RectTransform;
-        RectTransformUtility.ScreenPointToLocalPointInRectangle(right, pinpoint, mainCamera, out pinpoint2);
+        RectTransform canvasRect = canvas.transform as RectTransform;
+        RectTransformUtility.ScreenPointToLocalPointInRectangle(canvasRect, pinpoint, mainCamera, out localPoint);
         RectTransform rt = lineEnd.transform as RectTransform;
-        rt.localPosition = pinpoint2;
+        rt.localPosition = localPoint;
 
         lineRenderer.SetPosition(0, lineStart.position);
         lineRenderer.SetPosition(1, lineEnd.position);

@@ -64,7 +64,7 @@ public class UIProgressBar : MonoBehaviour
         while (!XUtils.Tools.FloatEqual(cur, progSize, 0.0001f))
         {
             cur = Mathf.MoveTowards(cur, progSize, changeSpeed * Time.fixedDeltaTime);
-            valueTransform.sizeDelta = new Vector2(cur + 0, valueTransform.sizeDelta.y);
+            valueTransform.sizeDelta = new Vector2(cur, valueTransform.sizeDelta.y);
 
             yield return new WaitForFixedUpdate();
         }
@@ -87,12 +87,12 @@ public class UIProgressBar : MonoBehaviour
         progValue = Mathf.Clamp(value, 0.0f, maxValue_);
         progSize = valueToSize(progValue);
         valueTransform.sizeDelta = new Vector2(progSize, valueTransform.sizeDelta.y);
-        float color = (float)progValue / maxValue_;
-        if (color > 0.5f)
+        float ratio = progValue / maxValue_;
+        if (ratio > 0.5f)
         {
             imgFill.color = Color.green;
         }
-        else if (color > 0.3f)
+        else if (ratio > 0.3f)
         {
             imgFill.color = new Color(1, 0.5f, 0f, 1);
         }

@@ -33,7 +33,7 @@ using System.Linq;
         /// </summary>	useful message process for different role
         public static void sendMsg(MsgType msgId, object msgBody, Action action)
         {
-            foreach ( MsgMediator mediator in ((MsgMediator[]) GetMediators((int)msgId)))
+            foreach ( MsgMediator mediator in GetMediators((int)msgId))
             {
                 mediator.handleMsg(msgId, msgBody, action);
             }
@@ -51,7 +51,7 @@ using System.Linq;
 
         public static void sendMsg(MsgType msgId, object msgBody, Action action, string name)
         {
-            foreach (MsgMediator mediator in ((MsgMediator[])GetMediators((int)msgId)))
+            foreach (MsgMediator mediator in GetMediators((int)msgId))
             {
                 if (mediator.name.CompareTo(name) == 0)
                 {
@@ -65,8 +65,8 @@ using System.Linq;
 		{
 			List<MsgMediator> mediators = new List<MsgMediator>();
 	
-			foreach(KeyValuePair<int,MsgMediator> pairs in registry)
-				mediators.Add(pairs.Value);
+			foreach(KeyValuePair<int,MsgMediator> pair in registry)
+				mediators.Add(pair.Value);
 			return mediators.ToArray();
 		}
 		
