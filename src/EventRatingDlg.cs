@@ -240,15 +240,15 @@ public class EventRatingDlg : BasePopupUI
 			rankSuccess = false;
 			playerTime = (int)(RaceScene.instance.playerCarEngine.totalRunTime * 1000);
 			int size = 100;
-			int num = 0;
+			int rowCount = 0;
 			JSONObject jsonData = new JSONObject(dataStr);
 			if (jsonData.HasField("status")) {
 				return;
 			}
 			dataRow = jsonData.list;
 			if (dataRow != null) {
-				num = dataRow.Count;
-				if (num > 0) {
+				rowCount = dataRow.Count;
+				if (rowCount > 0) {
 					rankInfo = new string[size, 5];
 					JSONObject eachData = dataRow[0];
 					playerRank = (int)eachData["r"].n;
@@ -274,7 +274,7 @@ public class EventRatingDlg : BasePopupUI
 					string racerName = string.Empty;
 					string racerUid = string.Empty;
 					string carName = string.Empty;
-					string carId = string.Empty;
+					string countryCode = string.Empty;
 					string curKey = XGlobal.instance.curCfgMatch.newRankTag + "_car";
 					for (int i = 1; i < size + 1; i++) {
 						if (i < dataNum) {
@@ -284,7 +284,7 @@ public class EventRatingDlg : BasePopupUI
 							racerName = string.Empty;
 							racerUid = eachData["u"].str;
 							carName = string.Empty;
-							carId = string.Empty;
+							countryCode = string.Empty;
 							string ext = eachData["i"].str;
 							if (!string.IsNullOrEmpty(ext)) {
 								ext = ext.Replace(@"\\u", "^_^ysk^_^");
@@ -299,7 +299,7 @@ public class EventRatingDlg : BasePopupUI
 									carName = jsonObj["car"].str;
 								}
 								if (jsonObj.HasField("cid")) {
-									carId = jsonObj["cid"].str;
+									countryCode = jsonObj["cid"].str;
 								}
 							}
 						} else {
@@ -308,18 +308,18 @@ public class EventRatingDlg : BasePopupUI
 							racerName = XGlobal.instance.generateRacerName();
 							time = playerTime + i * 10 * 1000;
 							carName = XGlobal.instance.getCarNameByIdx(Random.Range(0, XGameConfigs.instance.cars.Count));
-							carId = XGlobal.instance.majorCountryImgs[Random.Range(0, XGlobal.instance.majorCountryImgs.Length)].name;
+							countryCode = XGlobal.instance.majorCountryImgs[Random.Range(0, XGlobal.instance.majorCountryImgs.Length)].name;
 						}
 
 						if (rank == playerRank) {
 							racerName = LocalDB.getDriverName();
 							time = playerTime;
 							carName = XGlobal.instance.getCarNameByIdx(LocalDB.curCarIdx);
-							carId = LocalDB.countryCode;
+							countryCode = LocalDB.countryCode;
 						} else {
 							if (racerUid.Equals(playerUid)) {
 								racerName = XGlobal.instance.generateRacerName();
-								carId = XGlobal.instance.majorCountryImgs[Random.Range(0, XGlobal.instance.majorCountryImgs.Length)].name;
+								countryCode = XGlobal.instance.majorCountryImgs[Random.Range(0, XGlobal.instance.majorCountryImgs.Length)].name;
 							}
 							if (rank > playerRank) {
 								if (time < playerTime) {
@@ -334,22 +334,20 @@ public class EventRatingDlg : BasePopupUI
 								}
 							}
 						}
-						if (string.IsNullOrEmpty(carId)) {
-							carId = XGlobal.instance.globalCountry.name;
+						if (string.IsNullOrEmpty(countryCode)) {
+							countryCode = XGlobal.instance.globalCountry.name;
 						}
-						rankInfo[i - 1, 0] = rank + string.Empty;
-						rankInfo[i - 1, 1] = racerName;
-						rankInfo[i - 1, 2] = time + string.Empty;
-						rankInfo[i - 1, 3] = carName;
-						rankInfo[i - 1, 4] = carId;
+						rankInfo[i - 1, RankDlg.RANK] = rank + string.Empty;
+						rankInfo[i - 1, RankDlg.NAME] = racerName;
+						rankInfo[i - 1, RankDlg.SCORE] = time + string.Empty;
+						rankInfo[i - 1, RankDlg.CAR] = carName;
+						rankInfo[i - 1, RankDlg.COUNTRY] = countryCode;
 					}
 				}
 			}
 		} catch (System.Exception ex) {
 			rankSuccess = false;
 			LogManager.LogError("parse rank json data error\n" + ex.StackTrace);
-			return;
-		} finally {
 		}
 	}
 
@@ -388,21 +386,21 @@ public class EventRatingDlg : BasePopupUI
 		int sub = 2 + 2 / playerRank;
 		int tempRank = 0;
 		for (int i = 0, iLen = rankInfo.GetLength(0); i < iLen; i++) {
-			tempRank = int.Parse(rankInfo[i, 0]);
+			tempRank = int.Parse(rankInfo[i, RankDlg.RANK]);
 			if (tempRank <= 0 || System.Math.Abs(tempRank - playerRank) > sub) {
 				continue;
 			}
 			if (tempRank == playerRank) {
 				playerPosIdx = num;
 			}
-			myRankInfo[num, 0] = rankInfo[i, 0];
-			myRankInfo[num, 2] = Tools.convertToMinuteTime(int.Parse(rankInfo[i, 2]));
-			myRankInfo[num, 1] = rankInfo[i, 1];
-			myRankInfo[num, 3] = rankInfo[i, 3];
-			myRankInfo[num, 4] = rankInfo[i, 4];
+			myRankInfo[num, RankDlg.RANK] = rankInfo[i, RankDlg.RANK];
+			myRankInfo[num, RankDlg.SCORE] = Tools.convertToMinuteTime(int.Parse(rankInfo[i, RankDlg.SCORE]));
+			myRankInfo[num, RankDlg.NAME] = rankInfo[i, RankDlg.NAME];
+			myRankInfo[num, RankDlg.CAR] = rankInfo[i, RankDlg.CAR];
+			myRankInfo[num, RankDlg.COUNTRY] = rankInfo[i, RankDlg.COUNTRY];
 			
 			lastRank = tempRank;
-			lastTime = int.Parse(rankInfo[i, 2]);
+			lastTime = int.Parse(rankInfo[i, RankDlg.SCORE]);
 			num++;
 			if (num >= 5) {
 				break;
@@ -412,19 +410,19 @@ public class EventRatingDlg : BasePopupUI
 			if (playerPosIdx < 0) {
 				playerPosIdx = num;
 				
-				myRankInfo[num, 0] = playerRank + string.Empty;
-				myRankInfo[num, 2] = Tools.convertToMinuteTime(playerTime);
-				myRankInfo[num, 1] = LocalDB.getDriverName();
-				myRankInfo[num, 3] = XGlobal.instance.getCarNameByIdx(LocalDB.curCarIdx);
-				myRankInfo[num, 4] = LocalDB.countryCode; 
+				myRankInfo[num, RankDlg.RANK] = playerRank + string.Empty;
+				myRankInfo[num, RankDlg.SCORE] = Tools.convertToMinuteTime(playerTime);
+				myRankInfo[num, RankDlg.NAME] = LocalDB.getDriverName();
+				myRankInfo[num, RankDlg.CAR] = XGlobal.instance.getCarNameByIdx(LocalDB.curCarIdx);
+				myRankInfo[num, RankDlg.COUNTRY] = LocalDB.countryCode; 
 				num++;
 			}
 			for (; num < 5; num++) {
-				myRankInfo[num, 0] = (++lastRank) + string.Empty; 
-				myRankInfo[num, 2] = Tools.convertToMinuteTime(lastTime += 10 * 1000 * num);
-				myRankInfo[num, 1] = XGlobal.instance.generateRacerName();
-				myRankInfo[num, 3] = XGlobal.instance.getCarNameByIdx(Random.Range(0, XGameConfigs.instance.cars.Count));
-				myRankInfo[num, 4] =  XGlobal.instance.majorCountryImgs[Random.Range(0, XGlobal.instance.majorCountryImgs.Length)].name; 
+				myRankInfo[num, RankDlg.RANK] = (++lastRank) + string.Empty; 
+				myRankInfo[num, RankDlg.SCORE] = Tools.convertToMinuteTime(lastTime += 10 * 1000 * num);
+				myRankInfo[num, RankDlg.NAME] = XGlobal.instance.generateRacerName();
+				myRankInfo[num, RankDlg.CAR] = XGlobal.instance.getCarNameByIdx(Random.Range(0, XGameConfigs.instance.cars.Count));
+				myRankInfo[num, RankDlg.COUNTRY] =  XGlobal.instance.majorCountryImgs[Random.Range(0, XGlobal.instance.majorCountryImgs.Length)].name; 
 			}
 		}
 		return myRankInfo;

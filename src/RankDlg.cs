@@ -75,11 +75,11 @@ public class RankDlg : BasePopupUI
             //排名不为空
             panel.gameObject.SetActive(true);
             panel.parent.Find("RankFailed").gameObject.SetActive(false);
-            trans.Find("BG/Player/RankNum").GetComponent<Text>().text = rankInfo[0, 0];
-            string tmpName = XGlobal.instance.decodeUserName(rankInfo[0, 1]);
+            trans.Find("BG/Player/RankNum").GetComponent<Text>().text = rankInfo[0, RankDlg.RANK];
+            string tmpName = XGlobal.instance.decodeUserName(rankInfo[0, RankDlg.NAME]);
             trans.Find("BG/Player/Name").GetComponent<Text>().text = tmpName;
             LocalDB.updateDriverName(tmpName);
-            trans.Find("BG/Player/Time").GetComponent<Text>().text = rankInfo[0, 2];
+            trans.Find("BG/Player/Time").GetComponent<Text>().text = rankInfo[0, RankDlg.SCORE];
         }
         else
         {
@@ -103,7 +103,7 @@ public class RankDlg : BasePopupUI
         rankInfo = null;
         if (!string.IsNullOrEmpty(dataStr))
         {
-            List<JSONObject> _js = null;
+            List<JSONObject> entries = null;
             try
             {
                 JSONObject json = new JSONObject(dataStr, -2, false, false);
@@ -113,47 +113,47 @@ public class RankDlg : BasePopupUI
                     return;
                 }
 
-                _js = json.list;
+                entries = json.list;
                 int count = 0;
-                if (_js != null)
+                if (entries != null)
                 {
-                    count = _js.Count;
+                    count = entries.Count;
                     if (count > 0)
                     {
-                        JSONObject js;
+                        JSONObject entry;
                         rankInfo = new string[count, 5];
                         string carNameTag = XGlobal.eventsMatchList[XGlobal.curEventIdx].newRankTag + "_car";
                         for (int i = 0; i < count; i++)
                         {
-                            js = _js[i];
+                            entry = entries[i];
                             //排名
-                            rankInfo[i, RankDlg.RANK] = ((int)js["r"].n).ToString();
+                            rankInfo[i, RankDlg.RANK] = ((int)entry["r"].n).ToString();
                             //玩家成绩
-                            rankInfo[i, RankDlg.SCORE] = XUtils.Tools.convertToMinuteTime((int)js["s"].n);
-                            string tmp = js["i"].str;
+                            rankInfo[i, RankDlg.SCORE] = XUtils.Tools.convertToMinuteTime((int)entry["s"].n);
+                            string tmp = entry["i"].str;
                             if (!string.IsNullOrEmpty(tmp))
                             {
                                 tmp = tmp.Replace("\\\\u", "^_^ysk^_^");
                                 tmp = tmp.Replace("\\", string.Empty);
-                                JSONObject _j = new JSONObject(tmp, -2, false, false);
+                                JSONObject info = new JSONObject(tmp, -2, false, false);
                                 //玩家昵称
-                                if (_j.HasField("nick"))
+                                if (info.HasField("nick"))
                                 {
-                                    rankInfo[i, RankDlg.NAME] = _j["nick"].str;
+                                    rankInfo[i, RankDlg.NAME] = info["nick"].str;
                                 }
                                 //玩家使用车辆
-                                if (_j.HasField(carNameTag))
+                                if (info.HasField(carNameTag))
                                 {
-                                    rankInfo[i, RankDlg.CAR] = _j[carNameTag].str;
+                                    rankInfo[i, RankDlg.CAR] = info[carNameTag].str;
                                 }
-                                else if (_j.HasField("car"))
+                                else if (info.HasField("car"))
                                 {
-                                    rankInfo[i, RankDlg.CAR] = _j["car"].str;
+                                    rankInfo[i, RankDlg.CAR] = info["car"].str;
                                 }
                                 //玩家所在地区
-                                if (_j.HasField("cid"))
+                                if (info.HasField("cid"))
                                 {
-                                    rankInfo[i, RankDlg.COUNTRY] = _j["cid"].str;
+                                    rankInfo[i, RankDlg.COUNTRY] = info["cid"].str;
                                 }
                             }
                             if (string.IsNullOrEmpty(rankInfo[i, RankDlg.COUNTRY]))
@@ -167,9 +167,6 @@ public class RankDlg : BasePopupUI
             catch (System.Exception e)
             {
                 LogManager.LogError("parse rank json data error\n" + e.StackTrace);
-            }
-            finally
-            {
             }
         }
     }
