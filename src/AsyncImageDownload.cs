@@ -194,8 +194,7 @@ public class AsyncImageDownload : MonoBehaviour
         if (string.IsNullOrEmpty(www.error))
         {
             Texture2D tex = www.texture;
-            Sprite temp = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
-            myImage.sprite = temp;
+            myImage.sprite = Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0, 0));
         }
     }
 
@@ -219,9 +218,6 @@ public class AsyncImageDownload : MonoBehaviour
         catch (Exception e)
         {
             LogManager.LogInfo("calculateMD5Hash error: " + e.StackTrace);
-        }
-        finally
-        {
         }
         return value.ToString();
     }

@@ -101,8 +101,8 @@ public class FreeCoinDlg : BasePopupUI
 			freeCoinBtn.transform.Find("Text").gameObject.SetActive(true); 
 			freeCoinBtn.interactable = false;
 		} else {
-			long waitTime = (System.DateTime.Now.Ticks - System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0)).Ticks) / 10000000L;
-			goldRemainTime = 120f - (waitTime - LocalDB.getFreeCoinStartTime());
+			long nowSeconds = (System.DateTime.Now.Ticks - System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0)).Ticks) / 10000000L;
+			goldRemainTime = 120f - (nowSeconds - LocalDB.getFreeCoinStartTime());
 			if (goldRemainTime > 0) {
 				updateFreeCoinState(false);
 			} else {
@@ -116,8 +116,8 @@ public class FreeCoinDlg : BasePopupUI
 			freeDiamondBtn.transform.Find("Text").gameObject.SetActive(true); 
 			freeDiamondBtn.interactable = false;
 		} else {
-			long waitTime = (System.DateTime.Now.Ticks - System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0)).Ticks) / 10000000L;
-			diamondRemainTime = 240f - (waitTime - LocalDB.getFreeDiamondStartTime());
+			long nowSeconds = (System.DateTime.Now.Ticks - System.TimeZone.CurrentTimeZone.ToLocalTime(new System.DateTime(1970, 1, 1, 0, 0, 0)).Ticks) / 10000000L;
+			diamondRemainTime = 240f - (nowSeconds - LocalDB.getFreeDiamondStartTime());
 			if (diamondRemainTime > 0) {
 				updateFreeDiamondState(false);
 			} else {

@@ -48,7 +48,7 @@ public class IvyCloud
         return data;
     }
 
-    static System.Action<string> hc;
+    static System.Action<string> saveCloudUid;
     public string GetUid(bool facebook) {
         string uid = null;
         
@@ -61,13 +61,13 @@ public class IvyCloud
         } else {
             uid = LocalDB.cloudUid;
             if (uid.Equals("demo.user") || string.IsNullOrEmpty(uid)) {
-                if (hc == null) {
-                    hc = delegate(string data) {
+                if (saveCloudUid == null) {
+                    saveCloudUid = delegate(string data) {
                         if (!string.IsNullOrEmpty(data))
                             LocalDB.updateCloudUid(data);
                     };
                 }
-                SignInCloud(hc);
+                SignInCloud(saveCloudUid);
             }
         }
         return uid;

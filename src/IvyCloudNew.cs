@@ -99,16 +99,15 @@ public class IvyCloudNew {
     public void RequestLeaderBoardsData(string rankTag, int startIdx, int endIdx, System.Action<string> listener){
         IvyHttpHelper.Instance.MakeRequest(GetUrl(RequestCommand.PullList),delegate(string data) {
             if(!string.IsNullOrEmpty(data)&&data.IndexOf("status")<0){
-                JSONObject jsonObj0 = new JSONObject(data, -2, false, false);
-                List<JSONObject> jsonObjArr=jsonObj0.list;
+                List<JSONObject> jsonObjArr=new JSONObject(data, -2, false, false).list;
                 if(jsonObjArr==null||jsonObjArr.Count<1)
                     jsonObjArr=new List<JSONObject>();
                 
-                JSONObject jsonObj1=jsonObjArr.Count>0?jsonObjArr[0]:null;
-                if(jsonObj1==null||(jsonObj1.HasField("u")&&!jsonObj1["u"].str.Equals(GetUid()))){
+                JSONObject firstRow=jsonObjArr.Count>0?jsonObjArr[0]:null;
+                if(firstRow==null||(firstRow.HasField("u")&&!firstRow["u"].str.Equals(GetUid()))){
                     string json="{\"r\":-1,\"u\":\""+GetUid()+"\",\"i\":\"{\\\"nick\\\":\\\""+LocalDB.getDriverName().Replace("\\","\\\\u005c").Replace("\"","\\\\u0022")+"\\\"}\",\"s\":-1}";
-                    jsonObj1=new JSONObject(json, -2, false, false);
-                    jsonObjArr.Insert(0,jsonObj1);
+                    firstRow=new JSONObject(json, -2, false, false);
+                    jsonObjArr.Insert(0,firstRow);
                     data=new JSONObject(jsonObjArr.ToArray()).ToString();
                 }
             }
@@ -157,8 +156,7 @@ public class IvyCloudNew {
     }
 
     public string GetUid() {
-        string uid = null;
-        uid = LocalDB.cloudUid;
+        string uid = LocalDB.cloudUid;
         if (uid.Equals("demo.user") || string.IsNullOrEmpty(uid)) {
             uid = SystemInfo.deviceUniqueIdentifier;
             if(string.IsNullOrEmpty(uid)){
@@ -170,9 +168,7 @@ public class IvyCloudNew {
     }
 
     string GetAppid(){
-        string appid=string.Empty;
-        appid = RiseSdk.Instance.GetConfig((int)LibConfigID.PackageName);
-        return appid;
+        return RiseSdk.Instance.GetConfig((int)LibConfigID.PackageName);
     }
 
     #region Crap

@@ -33,9 +33,8 @@ public class MaintainDlg : BasePopupUI
     {
         if (!isPause)
         {
-            DateTime startTimeCompute = DateTime.Now;
-            double c = double.Parse((startTimeCompute.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
-            double lastTimebetween = c - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
+            double nowSeconds = double.Parse((DateTime.Now.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
+            double lastTimebetween = nowSeconds - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
             float totalTime = LocalDB.getCarReducedMaintainNum(LocalDB.curCarIdx) * (LocalDB.curCarIdx + 1) * 3;
             repairTime = (float)(totalTime - lastTimebetween);
         }
@@ -92,9 +91,8 @@ public class MaintainDlg : BasePopupUI
             this.repairing = repair;
             if (repair)
             {
-                DateTime startTimeCompute = DateTime.Now;
-                double c = double.Parse((startTimeCompute.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
-                double lastTimebetween = c - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
+                double nowSeconds = double.Parse((DateTime.Now.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
+                double lastTimebetween = nowSeconds - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
                 float totalTime = mutipule * (LocalDB.curCarIdx + 1) * 3;
                 repairTime = (float)(totalTime - lastTimebetween);
                 maintainProgress.transform.Find("light").gameObject.SetActive(true);

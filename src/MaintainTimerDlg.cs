@@ -32,9 +32,8 @@ public class MaintainTimerDlg : BasePopupUI
     {
         if (!isPause)
         {
-            DateTime startTimeCompute = DateTime.Now;
-            double c = double.Parse((startTimeCompute.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
-            double lastTimebetween = c - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
+            double nowSeconds = double.Parse((DateTime.Now.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
+            double lastTimebetween = nowSeconds - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
             float totalTime = LocalDB.getCarReducedMaintainNum(LocalDB.curCarIdx) * (LocalDB.curCarIdx + 1) * 3;
             repairTime = (float)(totalTime - lastTimebetween);
         }
@@ -77,9 +76,8 @@ public class MaintainTimerDlg : BasePopupUI
     {
         base.show(showCompleteEvent, data);
         diamondNum.text = "2";
-        DateTime startTimeCompute = DateTime.Now;
-        double c = double.Parse((startTimeCompute.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
-        double lastTimebetween = c - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
+        double nowSeconds = double.Parse((DateTime.Now.Ticks - (System.TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).Ticks) / 10000000 + "");
+        double lastTimebetween = nowSeconds - LocalDB.getCarStartMaintainTime(LocalDB.curCarIdx);
         float totalTime = LocalDB.getCarReducedMaintainNum(LocalDB.curCarIdx) * (LocalDB.curCarIdx + 1) * 3;
         repairTime = (float)(totalTime - lastTimebetween);
 
