@@ -133,32 +133,32 @@ public class RatingDlg : BasePopupUI
 		}
 
 
-		int starCount = 4;
+		int rank = 4;
 		int scoreRank = 1;
-        float[] carStar = XGlobal.instance.curCfgMatch.timeStar;
+        float[] timeStar = XGlobal.instance.curCfgMatch.timeStar;
         if (XGlobal.instance.curCfgMatch.type == XGameConfigs.MatchType.TimeTrail)
         {
             float time = RaceScene.instance.playerCarEngine.totalRunTime;
-            for (int i = carStar.Length - 1; i >= 0; --i)
+            for (int i = timeStar.Length - 1; i >= 0; --i)
             {
-                if (time <= carStar[i])
+                if (time <= timeStar[i])
                 {
-                    starCount = carStar.Length - i;
+                    rank = timeStar.Length - i;
                     break;
                 }
             }
         }
         else
         {
-            starCount = RaceScene.instance.playerCarEngine.rankIdx;
+            rank = RaceScene.instance.playerCarEngine.rankIdx;
         }
 
         if (XGlobal.instance.curCfgMatch.type == XGameConfigs.MatchType.OneVsOne)
         {
             //对战模式
-            if (starCount > 1)
+            if (rank > 1)
             {
-                starCount = 4;
+                rank = 4;
                 rankIdx.text = "2";
             }
             else
@@ -168,24 +168,24 @@ public class RatingDlg : BasePopupUI
         }
         else
         {
-            rankIdx.text = starCount + string.Empty;
+            rankIdx.text = rank + string.Empty;
         }
-        if (starCount == 1)
+        if (rank == 1)
 		{
 			scoreRank = 8;
 
 			XGlobal.instance.updateTask(XGameConfigs.MissionType.Rank1st, 1);
             XGlobal.instance.updateAchieve(XGameConfigs.MissionType.Rank1st, 1);
 		}
-		else if (starCount == 2)
+		else if (rank == 2)
 		{
 			scoreRank = 4;
 		}
-		else if (starCount == 3)
+		else if (rank == 3)
 		{
 			scoreRank = 2;
 		}
-		int star = stars.Length - starCount;
+		int star = stars.Length - rank;
 		curLevelStarNum = star + 1;
 		Transform s = null;
 		for (int i = 0; i < stars.Length; i++)
@@ -233,13 +233,13 @@ public class RatingDlg : BasePopupUI
             XGlobal.isPlayerHappy = star >= 2;
 
             string trackTag = XGlobal.curBigLv + "_" + XGlobal.curSubLv;
-            RiseSdk.Instance.TrackEvent("FinishLevel", trackTag + "_rank", starCount.ToString());
+            RiseSdk.Instance.TrackEvent("FinishLevel", trackTag + "_rank", rank.ToString());
             RiseSdk.Instance.TrackEvent("FinishLevel", trackTag + "_star", (star + 1).ToString());
             RiseSdk.Instance.TrackEvent("FinishLevel", trackTag + "_carId", LocalDB.curCarIdx.ToString());
             RiseSdk.Instance.TrackEvent("FinishLevel", trackTag + "_time", ((int)(RaceScene.instance.playerCarEngine.totalRunTime)).ToString());
-            RiseSdk.Instance.UM_use("Level_Rank_" + starCount, 1, 0);
+            RiseSdk.Instance.UM_use("Level_Rank_" + rank, 1, 0);
 
-            if (starCount > 3)
+            if (rank > 3)
             {
                 DelayInvoke.delayDo(() =>
                 {

@@ -3,10 +3,6 @@ using UnityEngine;
 public class TrackBuildRTerrain
 {
 
-	public TrackBuildRTerrain()
-	{
-	}
-
 	public static void MergeTerrain(TrackBuildRTrack track, Terrain terrain)
 	{
 		TerrainData terrainData = terrain.terrainData;
@@ -182,10 +178,10 @@ public class TrackBuildRTerrain
 					else
 					{
 						float neighbourSum = 0f;
-						neighbourSum += (trackHeights[q + 1, r] == 0f ? 0f : trackHeights[q + 1, r]);
-						neighbourSum += (trackHeights[q - 1, r] == 0f ? 0f : trackHeights[q - 1, r]);
-						neighbourSum += (trackHeights[q, r + 1] == 0f ? 0f : trackHeights[q, r + 1]);
-						neighbourSum += (trackHeights[q, r - 1] == 0f ? 0f : trackHeights[q, r - 1]);
+						neighbourSum += trackHeights[q + 1, r];
+						neighbourSum += trackHeights[q - 1, r];
+						neighbourSum += trackHeights[q, r + 1];
+						neighbourSum += trackHeights[q, r - 1];
 						newHeights[q, r] = neighbourSum / neighbourCount;
 					}
 				}
@@ -250,14 +246,14 @@ public class TrackBuildRTerrain
 			float rightHeightA = (rightA.y - terrainAccuracy) * terrainScale.y - terrainHeightOffset;
 			float leftHeightB = (leftB.y - terrainAccuracy) * terrainScale.y - terrainHeightOffset;
 			float rightHeightB = (rightB.y - terrainAccuracy) * terrainScale.y - terrainHeightOffset;
-			for (float k = 0f; k < 1f; k += step)
+			for (float t = 0f; t < 1f; t += step)
 			{
-				Vector3 point = Vector3.Lerp(pointA, pointB, k);
-				Vector3 cross = Vector3.Lerp(crossA, crossB, k);
-				float width = Mathf.Lerp(widthA, widthB, k);
-				float crown = Mathf.Lerp(crownA, crownB, k);
-				float leftHeight = Mathf.Lerp(leftHeightA, leftHeightB, k);
-				float rightHeight = Mathf.Lerp(rightHeightA, rightHeightB, k);
+				Vector3 point = Vector3.Lerp(pointA, pointB, t);
+				Vector3 cross = Vector3.Lerp(crossA, crossB, t);
+				float width = Mathf.Lerp(widthA, widthB, t);
+				float crown = Mathf.Lerp(crownA, crownB, t);
+				float leftHeight = Mathf.Lerp(leftHeightA, leftHeightB, t);
+				float rightHeight = Mathf.Lerp(rightHeightA, rightHeightB, t);
 				Vector3 left = point - cross * width;
 				Vector3 right = point + cross * width;
 				int leftX = Mathf.RoundToInt((left.x + trackOffset.x) / trackBounds.size.x * terrainScale.x * terrainData.heightmapWidth);
@@ -364,10 +360,10 @@ public class TrackBuildRTerrain
 					else
 					{
 						float neighbourSum = 0f;
-						neighbourSum += (trackHeights[o + 1, p] == 0f ? 0f : trackHeights[o + 1, p]);
-						neighbourSum += (trackHeights[o - 1, p] == 0f ? 0f : trackHeights[o - 1, p]);
-						neighbourSum += (trackHeights[o, p + 1] == 0f ? 0f : trackHeights[o, p + 1]);
-						neighbourSum += (trackHeights[o, p - 1] == 0f ? 0f : trackHeights[o, p - 1]);
+						neighbourSum += trackHeights[o + 1, p];
+						neighbourSum += trackHeights[o - 1, p];
+						neighbourSum += trackHeights[o, p + 1];
+						neighbourSum += trackHeights[o, p - 1];
 						newHeights[o, p] = neighbourSum / neighbourCount;
 					}
 				}
