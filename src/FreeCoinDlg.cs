@@ -80,7 +80,7 @@ public class FreeCoinDlg : BasePopupUI
 		case "WatchGold_ADS":
 			freeCoinBtn.interactable = false;
 			RiseSdk.Instance.ShowAd("custom");
-			XGlobal.onFreeGoldSuccess(true, 100);
+			XGlobal.onFreeGoldSuccess(true, XGlobal.FREE_GOLD_NUM);
 			break;
 		case "WatchDia":
 			freeDiamondBtn.interactable = false;

@@ -58,7 +58,7 @@ public class XGlobal : MonoBehaviour
 	}
 
 	const int DAILY_TASK_NUM = 3;
-	const int FREE_GOLD_NUM = 100;
+	public const int FREE_GOLD_NUM = 100;
 	const int FREE_DIAMOND_NUM = 2;
 	const int REWARD_GOLD = 1;
 	const int REWARD_DIAMOND = 2;
